@@ -23,7 +23,7 @@ namespace CefTest
         private StreamWriter pipeWriterToPro = null;
         private bool bUsePipes = true;
 
-        private int HTMLAutoOverflow = 0;
+        internal int HTMLAutoOverflow = 0;
         private StreamReader pipeReaderfromPro = null;
         private StreamWriter pipeWriterfromPro = null;
         private bool running = true;
@@ -49,7 +49,7 @@ namespace CefTest
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            goingToPro = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+            goingToPro = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             pipeWriterToPro = new StreamWriter(goingToPro);
             pipeReaderToPro = new StreamReader(goingToPro);
 
