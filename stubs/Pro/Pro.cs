@@ -9,7 +9,7 @@ static class Pro
 {
     static void Main(string[] args)
     {
-        Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CefTest.exe"), string.Join(" ", args));
+        Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CefTest.exe"), "\"" + string.Join("\" \"", args) + "\"");
         var daFinestra = new NamedPipeClientStream(args[0]);
         daFinestra.Connect();
         var comandi = new NamedPipeServerStream(args[0] + "X");
