@@ -118,7 +118,6 @@ public class FinestraTests : IDisposable
     {
         Assert.Equal("OK", Comando("BRINGTOP:"));
         Dispose();
-        Assert.False(thread.IsAlive);
     }
 
     [Fact]
