@@ -102,6 +102,8 @@ namespace CefTest
                 while (running == true)
                 {
                     string i = pipeReaderfromPro.ReadLine();
+                    if (i == null)
+                        break;
 
                     if (i.StartsWith("NAVIGA:"))
                     {
@@ -116,15 +118,19 @@ namespace CefTest
 
                     if (i.StartsWith("BRINGTOP:"))
                     {
-                        TopMost = true;
-                        BringToFront();
-                        TopMost = false;
+                        Invoke(new Action(() =>
+                        {
+                            TopMost = true;
+                            BringToFront();
+                            TopMost = false;
+                        }));
                     }
                     else if (i.StartsWith("CLOSEME:"))
                     {
                         goingToPro.Close();
                         fromPro.Close();
-                        Close();
+                        Invoke(new Action(Close));
+                        break;
                     }
                     else if (i.StartsWith("RESOLUTION:"))
                     {

@@ -18,6 +18,7 @@ public class FinestraTests : IDisposable
 
     public FinestraTests()
     {
+        Control.CheckForIllegalCrossThreadCalls = true;
         string pipe = "T" + Guid.NewGuid().ToString("N");
         File.WriteAllText(new Uri(pagina).LocalPath, "<html></html>");
         thread = new Thread(() => { finestra = new mainDauChrominium(new[] { pipe, Path.GetTempPath(), "Titolo" }); Application.Run(finestra); }) { IsBackground = true };
