@@ -192,24 +192,24 @@ namespace CefTest
 
         public class DauChromeObject
         {
-            private NamedPipeServerStream pipeServerFromPro;
-            private StreamReader pipeReaderFromPro = null;
-            private StreamWriter pipeWriterFromPro = null;
+            private NamedPipeServerStream pipeServerToPro;
+            private StreamReader pipeReaderToPro = null;
+            private StreamWriter pipeWriterToPro = null;
 
             public DauChromeObject(NamedPipeServerStream _pipeServer, StreamReader _pipeReader, StreamWriter _pipeWriter)
             {
-                pipeServerFromPro = _pipeServer;
-                pipeReaderFromPro = _pipeReader;
-                pipeWriterFromPro = _pipeWriter;
+                pipeServerToPro = _pipeServer;
+                pipeReaderToPro = _pipeReader;
+                pipeWriterToPro = _pipeWriter;
             }
 
             public string Comunica(string msg)
             {
-                if (pipeServerFromPro != null && pipeServerFromPro.IsConnected)
+                if (pipeServerToPro != null && pipeServerToPro.IsConnected)
                 {
-                    pipeWriterFromPro.WriteLine(msg.Replace("\n", "\x02"));
-                    pipeWriterFromPro.Flush();
-                    string dati = pipeReaderFromPro.ReadLine();
+                    pipeWriterToPro.WriteLine(msg.Replace("\n", "\x02"));
+                    pipeWriterToPro.Flush();
+                    string dati = pipeReaderToPro.ReadLine();
 
                     if (!string.IsNullOrEmpty(dati))
                         return dati;
