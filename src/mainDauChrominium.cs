@@ -112,8 +112,7 @@ namespace CefTest
 
                     if(i.StartsWith("EXECUTEJS:"))
                     {
-                        string x = i.Substring(10);
-                        chromeBrowser.GetMainFrame().EvaluateScriptAsync(x);
+                        chromeBrowser.GetMainFrame().EvaluateScriptAsync(i.Substring(10));
                     }
 
                     if (i.StartsWith("BRINGTOP:"))
@@ -136,13 +135,8 @@ namespace CefTest
                     {
                         try
                         {
-                            string splittata = i.Substring(11);
-
-                            string[] splittata2 = splittata.Split('\t');
-
-                            string risoluzione = splittata2[0];
-                            string risoluzione2 = risoluzione.Split('X')[2];
-                            HTMLAutoOverflow = int.Parse(risoluzione2);
+                            string risoluzione = i.Substring(11).Split('\t')[0];
+                            HTMLAutoOverflow = int.Parse(risoluzione.Split('X')[2]);
 
                             if (HTMLAutoOverflow == 1)
                             {
